@@ -54,5 +54,14 @@ namespace Ralsavel.Diagnostics
         {
             Write(exception == null ? "null" : exception.ToString());
         }
+
+        /// <summary>
+        /// A failed condition is written to the trace log with the caller's stack; the program goes on.
+        /// </summary>
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+                Write("Assertion failed" + Environment.NewLine + new StackTrace(1, true));
+        }
     }
 }

@@ -1,0 +1,13 @@
+using System;
+
+namespace Ralsavel.Diagnostics
+{
+    /// <summary>
+    /// Marks a logging or tracing wrapper, so that a stack renderer skips its frame and names the
+    /// real caller.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property, Inherited = false)]
+    public sealed class TracingIgnoreStackFrameAttribute : Attribute
+    {
+    }
+}
