@@ -58,10 +58,11 @@ namespace CSM.Common
 
 		private void Invoke()
 		{			
-			// The action stays at the head of the queue until it runs, which keeps Count non-zero
+			// The action stays at the head of the queue until it has run, which keeps Count non-zero
 			// and stops QueueInvoke from scheduling a second chain.
-			var a = _queuedActions.Dequeue();
+			var a = _queuedActions.Peek();
 			a();
+			_queuedActions.Dequeue();
 			if (_queuedActions.Count == 0)
 			{
 				_invokedDispatcherOperation = null;

@@ -62,7 +62,7 @@ namespace CSM.Common
 			}			
 
 			// stopping using priority = normal to process all context dependent threads
-			Dispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
+			Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) Dispatcher.InvokeShutdown);
 			// Waits for the dispatcher loop to finish before the thread can be started again.
 			_thread.Join();
 			_thread = null;
@@ -82,7 +82,7 @@ namespace CSM.Common
 		{
 			if (force || IsInvokeRequired())
 			{
-				Dispatcher.BeginInvoke(a);
+				Dispatcher.BeginInvoke(DispatcherPriority.Normal, a);
 				return true;
 			}
 			return false;

@@ -7,7 +7,7 @@ namespace CSM.Common.Extensions
 	{
 		public static void BeginInvoke(this Dispatcher dispatcher, Action action)
 		{
-			dispatcher.BeginInvoke((Delegate) action);
+			dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate) action);
 		}
 
 		public static void BeginInvoke(this Dispatcher dispatcher, DispatcherPriority priority, Action action)

@@ -9,7 +9,7 @@ namespace CSM.Common.Extensions
         /// Rounds each of X, Y, Width and Height on its own, with midpoints going away from zero by
         /// default.
         /// </summary>
-        public static void Round(this Rect rect, MidpointRounding mode = MidpointRounding.AwayFromZero)
+        public static void Round(this ref Rect rect, MidpointRounding mode = MidpointRounding.AwayFromZero)
         {
             rect.X = Math.Round(rect.X, mode);
             rect.Y = Math.Round(rect.Y, mode);

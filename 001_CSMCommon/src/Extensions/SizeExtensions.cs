@@ -8,7 +8,7 @@ namespace CSM.Common.Extensions
         /// <summary>
         /// Rounds each dimension on its own, with midpoints going away from zero by default.
         /// </summary>
-        public static void Round(this Size size, MidpointRounding mode = MidpointRounding.AwayFromZero)
+        public static void Round(this ref Size size, MidpointRounding mode = MidpointRounding.AwayFromZero)
         {
             size.Width = Math.Round(size.Width, mode);
             size.Height = Math.Round(size.Height, mode);
