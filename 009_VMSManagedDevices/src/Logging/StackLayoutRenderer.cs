@@ -5,8 +5,10 @@ namespace Logging
   /// outside the logging code.
   /// </summary>
   [NLog.LayoutRenderers.LayoutRenderer("stack")]
-  internal class StackLayoutRenderer : NLog.LayoutRenderers.LayoutRenderer
+  internal class StackLayoutRenderer : NLog.LayoutRenderers.LayoutRenderer, NLog.Internal.IUsesStackTrace
   {
+    public NLog.Config.StackTraceUsage StackTraceUsage => NLog.Config.StackTraceUsage.WithSource;
+
     protected override void Append(System.Text.StringBuilder builder, NLog.LogEventInfo logEvent)
     {
       var stackFrames = logEvent.StackTrace.GetFrames();

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Caching;
-using VMSManagedDevices.Logging;
+using Logging;
 
 #endregion
 
