@@ -1,6 +1,7 @@
 namespace VMSManagedDatabases
 {
     using System;
+    using Data;
 
     public class DatabaseOptions
     {

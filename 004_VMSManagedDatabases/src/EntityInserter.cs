@@ -1,5 +1,7 @@
 namespace VMSManagedDatabases
 {
+    using Data;
+
     /// <summary>
     /// Caches the reflection mapping once per closed generic type T.
     /// </summary>

@@ -7,6 +7,7 @@ namespace VMSManagedDatabases
     using System.Data;
     using System.Linq;
     using System.Reflection;
+    using Data;
     using Serialization;
 
     public class EntityMapping

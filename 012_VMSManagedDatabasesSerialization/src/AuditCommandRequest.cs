@@ -11,7 +11,7 @@ namespace VMSManagedDatabases.Serialization
 
         TestConnection,
 
-        Test,
+        TestDatabase,
 
         CreateSchema,
 

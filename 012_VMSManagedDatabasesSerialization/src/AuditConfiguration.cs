@@ -7,7 +7,7 @@ namespace VMSManagedDatabases.Serialization
     /// </summary>
     public enum DatabaseType
     {
-        Postre = 1,
+        PostgreSql = 1,
         MySql = 2,
         SqlServer = 3,
         Sqlite = 4

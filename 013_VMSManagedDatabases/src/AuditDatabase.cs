@@ -70,11 +70,9 @@ namespace VMSManagedDatabases
 			using (configSource?.CancellationTokenSource)
 				configSource?.CancellationTokenSource.Cancel();
 
+			// The threads stop on this cancel and still wait on the token and the events as they do,
+			// so those are not disposed here.
 			_cancellationTokenSource.Cancel();
-			_cancellationTokenSource.Dispose();
-
-			_connectionEvent.Dispose();
-			_cleanupEvent.Dispose();
 		}
 
 		public void SetConfiguration(AuditDatabaseConfiguration config)
@@ -185,8 +183,9 @@ namespace VMSManagedDatabases
 
 			var filter = auditRecordFilter.ToAuditRecordFilter();
 			// One extra row is read so a result longer than the caller's limit can be detected;
-			// e.g. limit 100 reads up to 101 and 101 rows sets isLimitExceeded.
-			filter.Limit++;
+			// e.g. limit 100 reads up to 101 and 101 rows sets isLimitExceeded. Limit 0 is no limit.
+			if (filter.Limit > 0)
+				filter.Limit++;
 
 			IList<ExternalAuditRecord> records;
 			// Reads use a fresh connection instead of the session one, so queries need not hold
@@ -199,8 +198,9 @@ namespace VMSManagedDatabases
 
 			Logger.Debug($" {session?.Factory?.Name} read {records?.Count} recods");
 
-			isLimitExceeded = records?.Count > auditRecordFilter.Limit;
-			return records?.Select(x => x.ToAuditRecord()).ToList();
+			// The extra row only tells that the limit was exceeded; the caller gets Limit rows.
+			isLimitExceeded = auditRecordFilter.Limit > 0 && records?.Count > auditRecordFilter.Limit;
+			return records?.Take(isLimitExceeded ? auditRecordFilter.Limit : records.Count).Select(x => x.ToAuditRecord()).ToList();
 		}
 
 		public string TestConfiguration(string data)
@@ -479,7 +479,9 @@ namespace VMSManagedDatabases
 						if (cancel)
 							break;
 
+						// With no configuration the thread waits for the signal that brings one.
 						var configSource = GetConfigSource();
+						onDisconnect = configSource == null;
 						if (configSource == null)
 							continue;
 

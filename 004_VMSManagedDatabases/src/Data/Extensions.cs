@@ -1,0 +1,125 @@
+namespace VMSManagedDatabases.Data
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Data;
+
+    /// <summary>
+    /// Conversions between the library's records and filters and the data layer's rows, and the
+    /// DbType of a mapped property.
+    /// </summary>
+    public static class Extensions
+    {
+        private static readonly Dictionary<Type, DbType> DbTypes = new Dictionary<Type, DbType>
+        {
+            { typeof(bool), DbType.Boolean },
+            { typeof(int), DbType.Int32 },
+            { typeof(long), DbType.Int64 },
+            { typeof(double), DbType.Double },
+            { typeof(string), DbType.String }
+        };
+
+        /// <summary>
+        /// Nullable types map as their underlying type; a type with no entry is DbType.Object.
+        /// </summary>
+        public static DbType GetDbType(this Type type)
+        {
+            return DbTypes.TryGetValue(Nullable.GetUnderlyingType(type) ?? type, out var dbType) ? dbType : DbType.Object;
+        }
+
+        /// <summary>
+        /// The record's own Id is kept as RefId; the row's Id is left to the database.
+        /// </summary>
+        public static ExternalAuditRecord ToExternalAuditRecord(this AuditRecord record)
+        {
+            return new ExternalAuditRecord
+            {
+                RefId = record.Id,
+                Time = record.Time,
+                Class = record.Class,
+                Subclass = record.Subclass,
+                Event = record.Event,
+                Severity = record.Severity,
+                UserId = record.UserId,
+                UserName = record.UserName,
+                ResourceId1 = record.ResourceId1,
+                ResourceTitle1 = record.ResourceTitle1,
+                ResourceId2 = record.ResourceId2,
+                ResourceTitle2 = record.ResourceTitle2,
+                Text1 = record.Text1,
+                Text2 = record.Text2,
+                Text3 = record.Text3,
+                Number1 = record.Number1,
+                Number2 = record.Number2,
+                Number3 = record.Number3,
+                Date1 = record.Date1,
+                Date2 = record.Date2,
+                Date3 = record.Date3,
+                ServerId = record.ServerId,
+                ConnectionId = record.ConnectionId,
+                ConnectionType = record.ConnectionType,
+                RemoteAddress = record.RemoteAddress,
+                Result = record.Result
+            };
+        }
+
+        /// <summary>
+        /// Gives the record back with the Id it was inserted with (RefId).
+        /// </summary>
+        public static AuditRecord ToAuditRecord(this ExternalAuditRecord record)
+        {
+            return new AuditRecord
+            {
+                Id = record.RefId,
+                Time = record.Time,
+                Class = record.Class,
+                Subclass = record.Subclass,
+                Event = record.Event,
+                Severity = record.Severity,
+                UserId = record.UserId,
+                UserName = record.UserName,
+                ResourceId1 = record.ResourceId1,
+                ResourceTitle1 = record.ResourceTitle1,
+                ResourceId2 = record.ResourceId2,
+                ResourceTitle2 = record.ResourceTitle2,
+                Text1 = record.Text1,
+                Text2 = record.Text2,
+                Text3 = record.Text3,
+                Number1 = record.Number1,
+                Number2 = record.Number2,
+                Number3 = record.Number3,
+                Date1 = record.Date1,
+                Date2 = record.Date2,
+                Date3 = record.Date3,
+                ServerId = record.ServerId,
+                ConnectionId = record.ConnectionId,
+                ConnectionType = record.ConnectionType,
+                RemoteAddress = record.RemoteAddress,
+                Result = record.Result
+            };
+        }
+
+        public static AuditSyncInfo ToAuditSyncInfo(this DbSyncInfo dbSyncInfo)
+        {
+            return new AuditSyncInfo { RefId = dbSyncInfo.RefId, Time = dbSyncInfo.Time };
+        }
+
+        /// <summary>
+        /// Copies the lists, so the caller's filter is left as it was.
+        /// </summary>
+        public static AuditQueryFilter ToAuditRecordFilter(this AuditRecordFilter filter)
+        {
+            return new AuditQueryFilter
+            {
+                Since = filter.Since,
+                Till = filter.Till,
+                Classes = new List<int>(filter.Classes ?? new List<int>()),
+                Subclasses = new List<int>(filter.Subclasses ?? new List<int>()),
+                Events = new List<int>(filter.Events ?? new List<int>()),
+                Resources = new List<int>(filter.Resources ?? new List<int>()),
+                Orders = filter.Orders == null ? null : new List<AuditRecordFilter.Order>(filter.Orders),
+                Limit = filter.Limit
+            };
+        }
+    }
+}
