@@ -26,6 +26,7 @@ namespace CSM.Common.Example
 						queue.QueueInvoke(() =>
 							{
 								Console.WriteLine("action 1 on the dispatcher thread: {0}", !thread.IsInvokeRequired());
+								queue.QueueInvoke(() => Console.WriteLine("action 2, queued by action 1"));
 								queue.QueueInvoke(() =>
 									{
 										Console.WriteLine("action 3, queued by action 1");
@@ -36,7 +37,6 @@ namespace CSM.Common.Example
 											});
 									});
 							});
-						queue.QueueInvoke(() => Console.WriteLine("action 2"));
 					});
 				done.WaitOne();
 			}
