@@ -72,5 +72,50 @@ namespace Garvanex.Properties {
                 return ResourceManager.GetString("Dialog_Caption_Warning", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The hint may have at most {0} characters.
+        /// </summary>
+        public static string SetPasswordDialogViewModel_Hint_too_long_Format {
+            get {
+                return ResourceManager.GetString("SetPasswordDialogViewModel_Hint_too_long_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The passwords differ.
+        /// </summary>
+        public static string SetPasswordDialogViewModel_Passwords_differ {
+            get {
+                return ResourceManager.GetString("SetPasswordDialogViewModel_Passwords_differ", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password can't be empty.
+        /// </summary>
+        public static string TrackSelectionViewModel_Password_cannot_be_empty {
+            get {
+                return ResourceManager.GetString("TrackSelectionViewModel_Password_cannot_be_empty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set password
+        /// </summary>
+        public static string TrackSelectionViewModel_Set_password {
+            get {
+                return ResourceManager.GetString("TrackSelectionViewModel_Set_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The backup's video is encrypted with this password; the portable player asks for it.
+        /// </summary>
+        public static string TrackSelectionViewModel_Set_Password_description {
+            get {
+                return ResourceManager.GetString("TrackSelectionViewModel_Set_Password_description", resourceCulture);
+            }
+        }
     }
 }

@@ -1,0 +1,91 @@
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Garvanex.Controls.Controls;
+using Garvanex.FormsMvc.ViewModel;
+using Garvanex.Infrastructure.Bindings;
+
+namespace Garvanex.Views.Passwords
+{
+    /// <summary>The view of SetPasswordDialogViewModel: its heading and description, the password fields that apply, the hint, OK and Cancel.</summary>
+    public class SetPasswordView : GarvanexXtraView, IDialogView
+    {
+        private readonly Label _heading = new Label { AutoSize = true, Font = new Font(SystemFonts.DefaultFont.FontFamily, 11f) };
+        private readonly Label _description = new Label { AutoSize = true, MaximumSize = new Size(380, 0) };
+        private readonly TableLayoutPanel _table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoSize = true, Padding = new Padding(12) };
+        private readonly TextBox _existingPass = new TextBox { UseSystemPasswordChar = true, Width = 240 };
+        private readonly TextBox _pass1 = new TextBox { UseSystemPasswordChar = true, Width = 240 };
+        private readonly TextBox _pass2 = new TextBox { UseSystemPasswordChar = true, Width = 240 };
+        private readonly TextBox _hint = new TextBox { Width = 240 };
+        private readonly Label _existingPassLabel;
+        private readonly Button _ok = new Button { Text = "OK" };
+        private readonly Button _cancel = new Button { Text = "Cancel" };
+
+        public SetPasswordView()
+        {
+            ViewModelType = typeof(SetPasswordDialogViewModel);
+            Size = new Size(420, 260);
+            _table.Controls.Add(_heading, 0, 0);
+            _table.SetColumnSpan(_heading, 2);
+            _table.Controls.Add(_description, 0, 1);
+            _table.SetColumnSpan(_description, 2);
+            _existingPassLabel = AddRow("Existing password", _existingPass, 2);
+            AddRow("Password", _pass1, 3);
+            AddRow("Confirm password", _pass2, 4);
+            AddRow("Hint", _hint, 5);
+            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+            buttons.Controls.Add(_cancel);
+            buttons.Controls.Add(_ok);
+            Controls.Add(_table);
+            Controls.Add(buttons);
+        }
+
+        private SetPasswordDialogViewModel SetPasswordDialogViewModel
+        {
+            get { return (SetPasswordDialogViewModel)ViewModel; }
+        }
+
+        public IDialogViewModel DialogViewModel
+        {
+            get { return SetPasswordDialogViewModel; }
+        }
+
+        public IButtonControl AcceptButton
+        {
+            get { return _ok; }
+        }
+
+        public IButtonControl CancelButton
+        {
+            get { return _cancel; }
+        }
+
+        protected override void BindViewModel()
+        {
+            var viewModel = SetPasswordDialogViewModel;
+            _heading.Text = viewModel.Heading;
+            _description.Text = string.Join(System.Environment.NewLine, new[] { viewModel.Description.IsApplicable ? viewModel.Description.ValueT : null, viewModel.Pass1.Description }.Where(x => !string.IsNullOrEmpty(x)));
+            _existingPass.Visible = _existingPassLabel.Visible = viewModel.ExistingPass.IsApplicable;
+            _hint.MaxLength = viewModel.Hint.MaxLength == 0 ? 32767 : viewModel.Hint.MaxLength;
+            ControlBindings.AddBinding(_existingPass, x => x.Text, viewModel.ExistingPass, x => x.ValueT);
+            ControlBindings.AddBinding(_pass1, x => x.Text, viewModel.Pass1, x => x.ValueT);
+            ControlBindings.AddBinding(_pass2, x => x.Text, viewModel.Pass2, x => x.ValueT);
+            ControlBindings.AddBinding(_hint, x => x.Text, viewModel.Hint, x => x.ValueT);
+            ControlBindings.AddCommandBinding(_ok, viewModel.OkCommand, BindingOptions.OneWay);
+            ControlBindings.AddCommandBinding(_cancel, viewModel.CancelCommand, BindingOptions.OneWay);
+        }
+
+        protected override void UnbindViewModel()
+        {
+            ControlBindings.Clear();
+        }
+
+        private Label AddRow(string text, Control editor, int row)
+        {
+            var label = new Label { Text = text, AutoSize = true, Anchor = AnchorStyles.Left };
+            _table.Controls.Add(label, 0, row);
+            _table.Controls.Add(editor, 1, row);
+            return label;
+        }
+    }
+}
