@@ -50,6 +50,11 @@ namespace Ralsavel.Diagnostics
             }
         }
 
+        public static void Write(string format, params object[] args)
+        {
+            Write(string.Format(format, args));
+        }
+
         public static void Write(Exception exception)
         {
             Write(exception == null ? "null" : exception.ToString());
