@@ -18,7 +18,7 @@ namespace Garvanex.Controls
         public DialogViewForm(Control view)
         {
             Text = view.Text;
-            Icon = UiGlobals.DefaultDialogIcon;
+            Icon = global::Garvanex.UiGlobals.DefaultDialogIcon;
             ShowIcon = Icon != null;
             ShowInTaskbar = Icon != null;
             MinimizeBox = false;
