@@ -51,6 +51,24 @@ namespace Garvanex.Wizards.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Never.
+        /// </summary>
+        public static string EndOfSupportDate_Never {
+            get {
+                return ResourceManager.GetString("EndOfSupportDate_Never", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Never.
+        /// </summary>
+        public static string ExpirationDate_Never {
+            get {
+                return ResourceManager.GetString("ExpirationDate_Never", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Cancelled.
         /// </summary>
         public static string GpuStatus_Cancelled {
@@ -204,6 +222,168 @@ namespace Garvanex.Wizards.Properties {
         public static string HardwareWizardViewModel_Test_Testing_Format {
             get {
                 return ResourceManager.GetString("HardwareWizardViewModel_Test_Testing_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Channels supported: {0}.
+        /// </summary>
+        public static string License_Channels_supported_Format {
+            get {
+                return ResourceManager.GetString("License_Channels_supported_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Expiry date: {0}.
+        /// </summary>
+        public static string License_Expiry_date_Format {
+            get {
+                return ResourceManager.GetString("License_Expiry_date_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License key: {0}.
+        /// </summary>
+        public static string License_Key_Format {
+            get {
+                return ResourceManager.GetString("License_Key_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License details.
+        /// </summary>
+        public static string License_License_details {
+            get {
+                return ResourceManager.GetString("License_License_details", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No license.
+        /// </summary>
+        public static string License_NoLicesne {
+            get {
+                return ResourceManager.GetString("License_NoLicesne", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to None.
+        /// </summary>
+        public static string License_None {
+            get {
+                return ResourceManager.GetString("License_None", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Subscription valid until: {0}.
+        /// </summary>
+        public static string License_SubscriptionValid_Format {
+            get {
+                return ResourceManager.GetString("License_SubscriptionValid_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to [ProductName] License Activation.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_Activation_Caption {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_Activation_Caption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The selected file is not a valid license file..
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ExecuteSelectLicenseFile_Error {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ExecuteSelectLicenseFile_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License file (*.lic)|*.lic|All Files (*.*)|*.*.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ExecuteSelectLicenseFileCommand_Filter {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ExecuteSelectLicenseFileCommand_Filter", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to [ProductName] License Management.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_Manage_License_Caption {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_Manage_License_Caption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The license could not be deactivated: {0}.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ProcessLicense_Deactivate_FailureReason_Format {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ProcessLicense_Deactivate_FailureReason_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The license could not be removed: {0}.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ProcessLicense_Remove_FailureReason_Format {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ProcessLicense_Remove_FailureReason_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The license request failed: {0}.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ProcessLicense_RequestEvaluation_FailureReason_Format {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ProcessLicense_RequestEvaluation_FailureReason_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The license file could not be activated: {0}.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ProcessLicense_UpgradeOffline_FailureReason_Format {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ProcessLicense_UpgradeOffline_FailureReason_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The license key could not be activated: {0}.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ProcessLicense_UpgradeOnline_FailureReason_Format {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ProcessLicense_UpgradeOnline_FailureReason_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SystemData.bin.
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_SaveSystemData_DefaultFileName {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_SaveSystemData_DefaultFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The license key is not valid. A license key has the form XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX..
+        /// </summary>
+        public static string LicenseActivationWizardViewModel_ValidationRule_Message {
+            get {
+                return ResourceManager.GetString("LicenseActivationWizardViewModel_ValidationRule_Message", resourceCulture);
             }
         }
         

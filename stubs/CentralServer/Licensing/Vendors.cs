@@ -1,0 +1,9 @@
+// Stand-in for the central server's vendor list: whose branding the server runs.
+namespace CentralServer
+{
+    public enum Vendors
+    {
+        Unknown = 0,
+        Garvanex = 1,
+    }
+}
