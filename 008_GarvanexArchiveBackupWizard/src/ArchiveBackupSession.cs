@@ -8,14 +8,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Clt;
 using Clt.DomainResources;
-using Garvanex.Infrastructure.Enums;
 using Garvanex.Infrastructure.Serialization;
 using Garvanex.Infrastructure.Utililities;
 using Garvanex.Shell.Helpers;
 using CentralServer;
-using Susrc.Archive;
 using Trace = Ralsavel.Diagnostics.Trace;
-using ArchiveBackup.Properties;
+using ArchiveBackup;
+using Garvanex.ArchiveBackupWizard.Properties;
 using Garvanex.Infrastructure.Utililities.Extensions;
 
 namespace Garvanex.ArchiveBackupWizard
@@ -455,7 +454,7 @@ namespace Garvanex.ArchiveBackupWizard
             try
             {
                 file = Path.Combine(ConfigurationDirectory.GetDir(), _file);
-                File.WriteAllText(file, serializedTask);
+                System.IO.File.WriteAllText(file, serializedTask);
                 return true; 
             }
             catch 
@@ -476,8 +475,8 @@ namespace Garvanex.ArchiveBackupWizard
 
             try
             {
-                if (File.Exists(file))
-                    File.Delete(file);
+                if (System.IO.File.Exists(file))
+                    System.IO.File.Delete(file);
                 return true;
             }
             catch  
@@ -500,12 +499,12 @@ namespace Garvanex.ArchiveBackupWizard
 
             var file = Path.Combine(folder, _file);
 
-            if (!File.Exists(file))
+            if (!System.IO.File.Exists(file))
                 return null;
 
             try
             {
-                var xml = File.ReadAllText(file);
+                var xml = System.IO.File.ReadAllText(file);
                 var task = xml.DeserializeXml<ArchiveBackupTask>();
                 return task;
             }

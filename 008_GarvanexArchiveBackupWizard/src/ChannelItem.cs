@@ -1,4 +1,3 @@
-using Garvanex.Localization;
 
 namespace Garvanex.ArchiveBackupWizard
 {

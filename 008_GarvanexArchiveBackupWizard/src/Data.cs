@@ -33,7 +33,7 @@ namespace Garvanex.ArchiveBackupWizard
       Objects.Clear();
     }
 
-    public void CreateFolders(ArchiveBackup.ArchiveBackupSession session)
+    public void CreateFolders(ArchiveBackupSession session)
     {
       Folders.Clear();
 

@@ -2,6 +2,7 @@ using System;
 using ArchiveBackup;
 using Garvanex.Shell.Helpers;
 using Garvanex.Infrastructure.Extensions;
+using Garvanex.Infrastructure.Utililities;
 using Ralsavel.Diagnostics;
 
 namespace Garvanex.ArchiveBackupWizard

@@ -27,7 +27,7 @@ namespace Garvanex.ArchiveBackupWizard
 
             _wizard = wizard;
 
-            SetCommand(x => x.OkCommand, new HardCommand(ExecuteOkCommand));
+            CommandViewModel.SetCommand(this, x => x.OkCommand, new HardCommand(ExecuteOkCommand));
         }
 
         #endregion Constructors

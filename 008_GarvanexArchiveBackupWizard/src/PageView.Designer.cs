@@ -58,7 +58,7 @@ namespace Garvanex.ArchiveBackupWizard
       resources.ApplyResources(this._header.ControlPanel, "_header.Panel");
       this._header.ControlPanel.Controls.Add(this._headerCommandFlow);
       this._header.ControlPanel.Name = "Panel";
-      this._header.HeaderMode = Garvanex.Controls.UserControls.GarvanexViewHeaderControl.ViewHeaderControlMode.Form;
+      this._header.HeaderMode = Garvanex.Controls.UserControls.GarvanexViewHeaderControl.ViewHeaderControlMode.FormHeader;
       this._header.IsFormHeader = true;
       this._header.Name = "_header";
       this._header.TabStop = false;

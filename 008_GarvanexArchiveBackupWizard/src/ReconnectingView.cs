@@ -8,6 +8,7 @@ using Garvanex.Data;
 using Garvanex.FormsMvc.ViewModel;
 using Garvanex.Infrastructure.Bindings;
 using Garvanex.Infrastructure.Bindings.Commands;
+using Garvanex.Infrastructure.Extensions;
 
 namespace Garvanex.ArchiveBackupWizard
 {

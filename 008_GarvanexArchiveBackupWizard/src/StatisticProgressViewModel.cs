@@ -58,7 +58,7 @@ namespace Garvanex.ArchiveBackupWizard
                 Text = Properties.Resources.StatisticProgressViewModel_Stop
             };
 
-            SetCommand(x => x.ProgressCommand, _startCommand);
+            CommandViewModel.SetCommand(this, x => x.ProgressCommand, _startCommand);
 
             Table = new ItemTable();
 
@@ -133,7 +133,7 @@ namespace Garvanex.ArchiveBackupWizard
         public bool CanGoForward()
         {
             // enable the Next command only when at least single track is captured.
-            return !_timer.Enabled && _data.Objects.OfType<Track>().Count(x => x.Status == TrackProgressStatus.Completed) > 0;
+            return !_timer.Enabled && _data.Objects.OfType<Track>().Count(x => x.Status == TrackProgressStatus.COMPLETED) > 0;
         }
 
         public void Enter()
@@ -196,7 +196,7 @@ namespace Garvanex.ArchiveBackupWizard
         {
             // Swap the button to Stop before awaiting, so the user can cancel while the request is
             // running.
-            SetCommand(x => x.ProgressCommand, _stopCommand);
+            CommandViewModel.SetCommand(this, x => x.ProgressCommand, _stopCommand);
             // One immediate poll, so the view fills in before the first timer tick, 250 ms later.
             _wizard.Session.UpdateProgress();
 
@@ -217,7 +217,7 @@ namespace Garvanex.ArchiveBackupWizard
                 _timer.Enabled = false;
             }
 
-            SetCommand(x => x.ProgressCommand, _startCommand);
+            CommandViewModel.SetCommand(this, x => x.ProgressCommand, _startCommand);
 
             // A final poll after the timer stops. It catches the last state, which may have
             // changed since the previous tick.
@@ -263,7 +263,7 @@ namespace Garvanex.ArchiveBackupWizard
 
             // Both counts are taken again from the whole data set on each update. With 3 of 10
             // tracks done, the text shows 3 and 10.
-            _comepletedCount = _data.Objects.OfType<Track>().Count(x => x.Status == TrackProgressStatus.Completed);
+            _comepletedCount = _data.Objects.OfType<Track>().Count(x => x.Status == TrackProgressStatus.COMPLETED);
             _selectedCount = _data.Objects.OfType<Track>().Count();
 
             // unroll the tree based on track status information in the statistic.

@@ -1,5 +1,4 @@
 using Garvanex.Infrastructure.Utililities;
-using Garvanex.Localization;
 
 namespace Garvanex.ArchiveBackupWizard
 {

@@ -1,4 +1,3 @@
-using Garvanex.Localization;
 using Garvanex.Shell.Helpers;
 using Garvanex.Views.Grids;
 

@@ -1,4 +1,5 @@
 using Garvanex.ArchiveBackupWizard.Properties;
+using Garvanex.Controls;
 using Garvanex.Infrastructure.Bindings;
 using Garvanex.Infrastructure.Validation;
 using Garvanex.Shell.Helpers;
@@ -286,7 +287,7 @@ namespace Garvanex.ArchiveBackupWizard
         {
             // Only selected top-level channels are used, sorted by title so the name is stable.
             var channelNames =
-                _wizard.ChannelSelection.Table.Items.Where(x => x.ItemType == BaseTableItem.EItemType.Channel)
+                _wizard.ChannelSelection.Table.Items.Where(x => x.ItemType == ItemType.Channel)
                        .Where(x => x.IsSelected && x.ParentId == null)
                        .OrderBy(x => x.Title)
                        .ToList();

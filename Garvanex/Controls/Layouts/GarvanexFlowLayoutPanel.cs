@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace Garvanex.Controls.Layouts
 {
     /// <summary>The product's flow layout panel: it sizes itself to its controls.</summary>
-    public class GarvanexFlowLayoutPanel : FlowLayoutPanel
+    public partial class GarvanexFlowLayoutPanel : FlowLayoutPanel
     {
         public GarvanexFlowLayoutPanel()
         {
