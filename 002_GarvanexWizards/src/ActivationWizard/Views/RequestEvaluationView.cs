@@ -7,8 +7,7 @@ namespace Garvanex.Wizards.ActivationWizard.Views {
 	public class RequestEvaluationView : StepView {
 		public RequestEvaluationView() {
 			AddTitle("Request an evaluation license");
-			AddText("Evaluation licenses are given by your vendor. Contact your vendor and give them the license details below.");
-			AddLabel(x => x.LicenseDetails);
+			AddText("Evaluation licenses are given by your vendor. Contact your vendor to request one.");
 			AddButton("Back", x => x.CancelCommand);
 			AddButton("Exit", x => x.ExitCommand);
 		}
