@@ -14,6 +14,7 @@ namespace Garvanex.Controls
     {
         private readonly IDialogViewModel _viewModel;
         private bool _closedByViewModel;
+        private bool _closing;
 
         public DialogViewForm(Control view)
         {
@@ -53,9 +54,11 @@ namespace Garvanex.Controls
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            _closing = true;
             if (_viewModel != null && !_closedByViewModel && e.CloseReason == CloseReason.UserClosing)
                 e.Cancel = !_viewModel.RequestClose();
             base.OnFormClosing(e);
+            _closing = !e.Cancel;
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
@@ -79,7 +82,7 @@ namespace Garvanex.Controls
             Result = e;
             _closedByViewModel = true;
             DialogResult = e.IsSuccess ? DialogResult.OK : DialogResult.Cancel;
-            if (!Modal)
+            if (!Modal && !_closing)
                 Close();
         }
 

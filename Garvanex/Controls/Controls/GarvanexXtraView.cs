@@ -75,8 +75,12 @@ namespace Garvanex.Controls.Controls
 
         protected override void Dispose(bool disposing)
         {
+            // A disposed view lets go of its view model.
             if (disposing)
+            {
+                ViewModel = null;
                 ControlBindings.Clear();
+            }
             base.Dispose(disposing);
         }
     }

@@ -66,7 +66,7 @@ namespace Garvanex.Wizards.ActivationWizard.Views {
 
 		void ShowStep() {
 			var wizard = Wizard;
-			if (wizard == null) {
+			if (wizard == null || IsDisposed) {
 				return;
 			}
 			_header.Text = string.Format("Step {0}", wizard.Step);
