@@ -17,7 +17,7 @@ namespace Garvanex.Views.Passwords
         private readonly TextBox _pass1 = new TextBox { UseSystemPasswordChar = true, Width = 240 };
         private readonly TextBox _pass2 = new TextBox { UseSystemPasswordChar = true, Width = 240 };
         private readonly TextBox _hint = new TextBox { Width = 240 };
-        private readonly Label _existingPassLabel;
+        private readonly Label[] _labels = new Label[4];
         private readonly Button _ok = new Button { Text = "OK" };
         private readonly Button _cancel = new Button { Text = "Cancel" };
 
@@ -29,10 +29,10 @@ namespace Garvanex.Views.Passwords
             _table.SetColumnSpan(_heading, 2);
             _table.Controls.Add(_description, 0, 1);
             _table.SetColumnSpan(_description, 2);
-            _existingPassLabel = AddRow("Existing password", _existingPass, 2);
-            AddRow("Password", _pass1, 3);
-            AddRow("Confirm password", _pass2, 4);
-            AddRow("Hint", _hint, 5);
+            _labels[0] = AddRow("Existing password", _existingPass, 2);
+            _labels[1] = AddRow("Password", _pass1, 3);
+            _labels[2] = AddRow("Confirm password", _pass2, 4);
+            _labels[3] = AddRow("Hint", _hint, 5);
             var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
             buttons.Controls.Add(_cancel);
             buttons.Controls.Add(_ok);
@@ -65,7 +65,11 @@ namespace Garvanex.Views.Passwords
             var viewModel = SetPasswordDialogViewModel;
             _heading.Text = viewModel.Heading;
             _description.Text = string.Join(System.Environment.NewLine, new[] { viewModel.Description.IsApplicable ? viewModel.Description.ValueT : null, viewModel.Pass1.Description }.Where(x => !string.IsNullOrEmpty(x)));
-            _existingPass.Visible = _existingPassLabel.Visible = viewModel.ExistingPass.IsApplicable;
+            // Only the fields that apply show.
+            _existingPass.Visible = _labels[0].Visible = viewModel.ExistingPass.IsApplicable;
+            _pass1.Visible = _labels[1].Visible = viewModel.Pass1.IsApplicable;
+            _pass2.Visible = _labels[2].Visible = viewModel.Pass2.IsApplicable;
+            _hint.Visible = _labels[3].Visible = viewModel.Hint.IsApplicable;
             _hint.MaxLength = viewModel.Hint.MaxLength == 0 ? 32767 : viewModel.Hint.MaxLength;
             ControlBindings.AddBinding(_existingPass, x => x.Text, viewModel.ExistingPass, x => x.ValueT);
             ControlBindings.AddBinding(_pass1, x => x.Text, viewModel.Pass1, x => x.ValueT);
