@@ -1,10 +1,10 @@
 // Stand-in for the native GPU decoder test library (DecoderPerformance.Tester). This machine's
 // adapters and displays come from GpuAdapters.json beside this assembly (edit it to describe the
 // machine). Start runs the test on a worker thread: for each adapter to test and each resolution it
-// runs 1, 2, 4 and 8 decoders, each for a part of the test duration, "decoding" a synthetic key frame
-// every frame delay, measuring the CPU time taken and the decoder load the adapter's decode
-// capacity (megapixels per second) gives, and raises the TestEventHandler callbacks as the real
-// library does.
+// runs 1, 2, 4 and 8 decoders (until one is too many), each for the test duration in seconds,
+// "decoding" a synthetic key frame every frame delay, measuring the CPU time taken and the decoder
+// load that the adapter's decode capacity (megapixels per second) gives, and raises the
+// TestEventHandler callbacks as the real library does.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -34,6 +34,7 @@ namespace DecoderPerformance
 	{
 		public const int ErrorNoInterface = unchecked((int)0x80004002);
 		public const int ErrorNotSupported = unchecked((int)0x80070032);
+		public const int ErrorAborted = unchecked((int)0x80004004);
 		const int ErrorNotFound = unchecked((int)0x80070490);
 
 		static readonly int[][] Resolutions = { new[] { 1920, 1080 }, new[] { 3840, 2160 } };
@@ -103,12 +104,15 @@ namespace DecoderPerformance
 					continue;
 				}
 				if (!TestAdapter(handler, parameters, data))
+				{
+					handler.OnTestCompleted(ErrorAborted);
 					return;
+				}
 			}
 			handler.OnTestCompleted(result);
 		}
 
-		/// <summary>Returns false when the test was stopped.</summary>
+		/// <summary>Returns false when the test was stopped; the adapter's test then completes as aborted.</summary>
 		bool TestAdapter(TestEventHandler handler, TestParameters parameters, MachineAdapter data)
 		{
 			var stopwatch = Stopwatch.StartNew();
@@ -132,7 +136,7 @@ namespace DecoderPerformance
 			else
 			{
 				var steps = Resolutions.Length * DecoderCounts.Length;
-				var stepTime = TimeSpan.FromMilliseconds(Math.Max(1u, parameters.duration) * 1000.0 / DecoderCounts.Length);
+				var stepTime = TimeSpan.FromSeconds(Math.Max(1u, parameters.duration));
 				var step = 0;
 				foreach (var size in Resolutions)
 				{
@@ -142,7 +146,11 @@ namespace DecoderPerformance
 					{
 						var r = Decode(data, parameters, size[0], size[1], count, stepTime);
 						if (_stop)
+						{
+							adapter.result = unchecked((uint)ErrorAborted);
+							handler.OnAdapterTestCompleted(adapter);
 							return false;
+						}
 						performance.resultArray.Add(r);
 						adapter.testTime = (uint)stopwatch.ElapsedMilliseconds;
 						handler.OnAdapterTestProgress(adapter, (uint)(++step * 100 / steps));

@@ -217,7 +217,7 @@ namespace Garvanex.Wizards.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Testing {0}:{1}:{2}:{3}:{4}.
+        ///   Looks up a localized string similar to Testing {0}%.
         /// </summary>
         public static string HardwareWizardViewModel_Test_Testing_Format {
             get {
