@@ -37,6 +37,9 @@ namespace Garvanex.ArchiveBackupWizard
             DownloadProgress = new DownloadProgressViewModel(this);
             FinishOption = new FinishOptionViewModel(this);
             Completed = new CompletedViewModel(this);
+            // A page's changes (progress, selection) decide what the navigation commands allow.
+            foreach (var page in new ValidatableViewModel[] { ChannelSelection, StatisticProgress, DownloadProgress, FinishOption, Completed })
+                page.Updating += (sender, e) => UpdateState();
 
             AddStep(new WizardStep
             {

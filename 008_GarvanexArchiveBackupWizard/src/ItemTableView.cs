@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
@@ -67,7 +68,7 @@ namespace Garvanex.ArchiveBackupWizard
         /// <summary>Shows the rows: in place when they are the same rows, else anew.</summary>
         private void Fill()
         {
-            var items = _table == null ? new BaseTableItem[0] : _table.Items.ToArray();
+            var items = _table == null ? new BaseTableItem[0] : InTreeOrder(_table.Items.ToList()).ToArray();
             _filling = true;
             _list.BeginUpdate();
             try
@@ -92,6 +93,21 @@ namespace Garvanex.ArchiveBackupWizard
             {
                 _list.EndUpdate();
                 _filling = false;
+            }
+        }
+
+        /// <summary>The rows with each one's children right below it, in the order they were added.</summary>
+        private static IEnumerable<BaseTableItem> InTreeOrder(List<BaseTableItem> items)
+        {
+            var children = items.ToLookup(x => x.ParentId);
+            var roots = items.Where(x => x.ParentId == null || !items.Contains(x.ParentId)).ToList();
+            var stack = new Stack<BaseTableItem>(Enumerable.Reverse(roots));
+            while (stack.Count > 0)
+            {
+                var item = stack.Pop();
+                yield return item;
+                foreach (var child in children[item.Id].Reverse())
+                    stack.Push(child);
             }
         }
 
