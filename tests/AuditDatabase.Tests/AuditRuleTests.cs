@@ -130,11 +130,10 @@ namespace AuditDatabase.Tests
         [Theory, InlineData("Sqlite"), InlineData("MySql"), InlineData("PostgreSql")]
         public void Inserter_StoresEachRowOnce_InOrder_AcrossItsLadderOfCommandSizes(string db)
         {
+            Reset(db);
             var factory = Factory(db);
             using (var connection = Open(db))
             {
-                factory.Clear(connection);
-                factory.Create(connection);
                 // MySql and PostgreSql run 460 as 315 + 78 + 39 + 19 + 9 (and the smaller steps of the ladder);
                 // SQLite's options allow one row per command.
                 using (var transaction = connection.BeginTransaction())

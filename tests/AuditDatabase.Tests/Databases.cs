@@ -84,10 +84,20 @@ namespace AuditDatabase.Tests
         {
             var database = NewDatabase();
             if (reset)
-                Assert.Equal(0, Request(database, Config(db), AuditCommanRequestType.ResetSchema).Result);
+                Reset(db);
             database.SetConfiguration(Enabled(Config(db, maxDays, maxRecords)));
             Assert.Equal("connected", Events.Next());
             return database;
+        }
+
+        public void Reset(string db)
+        {
+            var factory = Factory(db);
+            using (var connection = Open(db))
+            {
+                factory.Clear(connection);
+                factory.Create(connection);
+            }
         }
 
         public static AuditRecord Record(long id, double time, int cls = 1, int subclass = 1, int ev = 1, int user = 0, int resource1 = 0, int resource2 = 0) =>
