@@ -12,12 +12,11 @@ namespace Garvanex.Views.Passwords
     {
         private readonly Label _heading = new Label { AutoSize = true, Font = new Font(SystemFonts.DefaultFont.FontFamily, 11f) };
         private readonly Label _description = new Label { AutoSize = true, MaximumSize = new Size(380, 0) };
-        private readonly TableLayoutPanel _table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoSize = true, Padding = new Padding(12) };
+        private readonly TableLayoutPanel _table = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 2, AutoSize = true, Padding = new Padding(12) };
         private readonly TextBox _existingPass = new TextBox { UseSystemPasswordChar = true, Width = 240 };
         private readonly TextBox _pass1 = new TextBox { UseSystemPasswordChar = true, Width = 240 };
         private readonly TextBox _pass2 = new TextBox { UseSystemPasswordChar = true, Width = 240 };
         private readonly TextBox _hint = new TextBox { Width = 240 };
-        private readonly Label[] _labels = new Label[4];
         private readonly Button _ok = new Button { Text = "OK" };
         private readonly Button _cancel = new Button { Text = "Cancel" };
 
@@ -25,14 +24,6 @@ namespace Garvanex.Views.Passwords
         {
             ViewModelType = typeof(SetPasswordDialogViewModel);
             Size = new Size(420, 260);
-            _table.Controls.Add(_heading, 0, 0);
-            _table.SetColumnSpan(_heading, 2);
-            _table.Controls.Add(_description, 0, 1);
-            _table.SetColumnSpan(_description, 2);
-            _labels[0] = AddRow("Existing password", _existingPass, 2);
-            _labels[1] = AddRow("Password", _pass1, 3);
-            _labels[2] = AddRow("Confirm password", _pass2, 4);
-            _labels[3] = AddRow("Hint", _hint, 5);
             var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
             buttons.Controls.Add(_cancel);
             buttons.Controls.Add(_ok);
@@ -66,10 +57,19 @@ namespace Garvanex.Views.Passwords
             _heading.Text = viewModel.Heading;
             _description.Text = string.Join(System.Environment.NewLine, new[] { viewModel.Description.IsApplicable ? viewModel.Description.ValueT : null, viewModel.Pass1.Description }.Where(x => !string.IsNullOrEmpty(x)));
             // Only the fields that apply show.
-            _existingPass.Visible = _labels[0].Visible = viewModel.ExistingPass.IsApplicable;
-            _pass1.Visible = _labels[1].Visible = viewModel.Pass1.IsApplicable;
-            _pass2.Visible = _labels[2].Visible = viewModel.Pass2.IsApplicable;
-            _hint.Visible = _labels[3].Visible = viewModel.Hint.IsApplicable;
+            _table.Controls.Clear();
+            _table.Controls.Add(_heading, 0, 0);
+            _table.SetColumnSpan(_heading, 2);
+            _table.Controls.Add(_description, 0, 1);
+            _table.SetColumnSpan(_description, 2);
+            if (viewModel.ExistingPass.IsApplicable)
+                AddRow("Existing password", _existingPass);
+            if (viewModel.Pass1.IsApplicable)
+                AddRow("Password", _pass1);
+            if (viewModel.Pass2.IsApplicable)
+                AddRow("Confirm password", _pass2);
+            if (viewModel.Hint.IsApplicable)
+                AddRow("Hint", _hint);
             _hint.MaxLength = viewModel.Hint.MaxLength == 0 ? 32767 : viewModel.Hint.MaxLength;
             ControlBindings.AddBinding(_existingPass, x => x.Text, viewModel.ExistingPass, x => x.ValueT);
             ControlBindings.AddBinding(_pass1, x => x.Text, viewModel.Pass1, x => x.ValueT);
@@ -84,12 +84,11 @@ namespace Garvanex.Views.Passwords
             ControlBindings.Clear();
         }
 
-        private Label AddRow(string text, Control editor, int row)
+        private void AddRow(string text, Control editor)
         {
-            var label = new Label { Text = text, AutoSize = true, Anchor = AnchorStyles.Left };
-            _table.Controls.Add(label, 0, row);
+            var row = _table.Controls.Count / 2 + 1;
+            _table.Controls.Add(new Label { Text = text, AutoSize = true, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft }, 0, row);
             _table.Controls.Add(editor, 1, row);
-            return label;
         }
     }
 }
