@@ -12,7 +12,6 @@ namespace VMSManagedDatabases.Data
     {
         private static readonly Dictionary<Type, DbType> DbTypes = new Dictionary<Type, DbType>
         {
-            { typeof(bool), DbType.Boolean },
             { typeof(int), DbType.Int32 },
             { typeof(long), DbType.Int64 },
             { typeof(double), DbType.Double },
@@ -20,11 +19,11 @@ namespace VMSManagedDatabases.Data
         };
 
         /// <summary>
-        /// Nullable types map as their underlying type; a type with no entry is DbType.Object.
+        /// The DbType of the property types the mapped entities use; any other type is DbType.Object.
         /// </summary>
         public static DbType GetDbType(this Type type)
         {
-            return DbTypes.TryGetValue(Nullable.GetUnderlyingType(type) ?? type, out var dbType) ? dbType : DbType.Object;
+            return DbTypes.TryGetValue(type, out var dbType) ? dbType : DbType.Object;
         }
 
         /// <summary>
@@ -104,20 +103,17 @@ namespace VMSManagedDatabases.Data
             return new AuditSyncInfo { RefId = dbSyncInfo.RefId, Time = dbSyncInfo.Time };
         }
 
-        /// <summary>
-        /// Copies the lists, so the caller's filter is left as it was.
-        /// </summary>
         public static AuditQueryFilter ToAuditRecordFilter(this AuditRecordFilter filter)
         {
             return new AuditQueryFilter
             {
                 Since = filter.Since,
                 Till = filter.Till,
-                Classes = new List<int>(filter.Classes ?? new List<int>()),
-                Subclasses = new List<int>(filter.Subclasses ?? new List<int>()),
-                Events = new List<int>(filter.Events ?? new List<int>()),
-                Resources = new List<int>(filter.Resources ?? new List<int>()),
-                Orders = filter.Orders == null ? null : new List<AuditRecordFilter.Order>(filter.Orders),
+                Classes = filter.Classes,
+                Subclasses = filter.Subclasses,
+                Events = filter.Events,
+                Resources = filter.Resources,
+                Orders = filter.Orders,
                 Limit = filter.Limit
             };
         }
