@@ -52,7 +52,7 @@ namespace DecoderPerformance
 			public List<MachineAdapter> adapters = new List<MachineAdapter>();
 		}
 
-		public static string DataFileName = Path.Combine(Path.GetDirectoryName(typeof(Tester).Assembly.Location), "GpuAdapters.json");
+		public static string DataFileName = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Tester).Assembly.CodeBase).LocalPath), "GpuAdapters.json");
 
 		readonly Machine _machine = JsonConvert.DeserializeObject<Machine>(File.ReadAllText(DataFileName));
 		Thread _worker;
