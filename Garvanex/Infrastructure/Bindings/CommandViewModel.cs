@@ -2,6 +2,7 @@ using System;
 using System.Linq.Expressions;
 using System.Reflection;
 using Garvanex.Infrastructure.Bindings.Commands;
+using Garvanex.Infrastructure.Utililities;
 
 namespace Garvanex.Infrastructure.Bindings
 {
@@ -12,8 +13,7 @@ namespace Garvanex.Infrastructure.Bindings
             where TViewModel : DialogViewModel
             where TCommand : ICommand
         {
-            var body = property.Body is UnaryExpression unary ? unary.Operand : property.Body;
-            var member = (PropertyInfo)((MemberExpression)body).Member;
+            var member = (PropertyInfo)ReflectionHelpers.GetMember(property);
             member.SetValue(viewModel, command);
             viewModel.SetCommand(command, member.Name);
         }

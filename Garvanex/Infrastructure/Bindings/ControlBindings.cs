@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Windows.Forms;
 using Garvanex.Infrastructure.Bindings.Commands;
+using Garvanex.Infrastructure.Utililities;
 
 namespace Garvanex.Infrastructure.Bindings
 {
@@ -22,7 +23,7 @@ namespace Garvanex.Infrastructure.Bindings
         public void AddCommandBinding<TViewModel>(Control control, TViewModel viewModel, Expression<Func<TViewModel, ICommand>> command)
             where TViewModel : INotifyPropertyChanged
         {
-            var name = GetMemberName(command.Body);
+            var name = ReflectionHelpers.GetMember(command).Name;
             var read = command.Compile();
             ICommand current = null;
             EventHandler refresh = (s, e) => Run(control, () => control.Enabled = current != null && current.CanExecute(null));
@@ -83,8 +84,8 @@ namespace Garvanex.Infrastructure.Bindings
             AddOneWayBinding(control, controlProperty, viewModel, property, x => x);
             if (options != BindingOptions.TwoWay)
                 return;
-            var controlMember = (PropertyInfo)GetMember(controlProperty.Body);
-            var member = (PropertyInfo)GetMember(property.Body);
+            var controlMember = (PropertyInfo)ReflectionHelpers.GetMember(controlProperty);
+            var member = (PropertyInfo)ReflectionHelpers.GetMember(property);
             var changedEvent = typeof(TControl).GetEvent(controlMember.Name + "Changed");
             EventHandler write = (s, e) =>
             {
@@ -101,8 +102,8 @@ namespace Garvanex.Infrastructure.Bindings
             where TControl : Control
             where TViewModel : INotifyPropertyChanged
         {
-            var controlMember = (PropertyInfo)GetMember(controlProperty.Body);
-            var name = GetMemberName(property.Body);
+            var controlMember = (PropertyInfo)ReflectionHelpers.GetMember(controlProperty);
+            var name = ReflectionHelpers.GetMember(property).Name;
             var read = property.Compile();
             Action show = () =>
             {
@@ -126,18 +127,6 @@ namespace Garvanex.Infrastructure.Bindings
             foreach (var remove in _removers)
                 remove();
             _removers.Clear();
-        }
-
-        private static MemberInfo GetMember(Expression body)
-        {
-            if (body is UnaryExpression unary)
-                body = unary.Operand;
-            return ((MemberExpression)body).Member;
-        }
-
-        private static string GetMemberName(Expression body)
-        {
-            return GetMember(body).Name;
         }
 
         /// <summary>Runs a control update on the control's thread.</summary>

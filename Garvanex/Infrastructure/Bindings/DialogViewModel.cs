@@ -5,6 +5,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using Garvanex.FormsMvc.ViewModel;
 using Garvanex.Infrastructure.Bindings.Commands;
+using Garvanex.Infrastructure.Utililities;
 
 namespace Garvanex.Infrastructure.Bindings
 {
@@ -84,7 +85,7 @@ namespace Garvanex.Infrastructure.Bindings
         /// <summary>A rule for a property: valid when isValid holds for the value that value() gives; message() tells why not.</summary>
         protected void AddValidationRule<TProperty, TValue>(Expression<Func<TProperty>> property, Func<TValue> value, Func<TValue, bool> isValid, Func<TValue, string> message)
         {
-            _rules.Add(new ValidationRule(GetPropertyName(property), () =>
+            _rules.Add(new ValidationRule(ReflectionHelpers.GetMember(property).Name, () =>
             {
                 var current = value();
                 return isValid(current) ? null : message(current) ?? string.Empty;
@@ -136,12 +137,6 @@ namespace Garvanex.Infrastructure.Bindings
             OnPropertyChanged(propertyName);
             UpdateState();
             return true;
-        }
-
-        private static string GetPropertyName<TProperty>(Expression<Func<TProperty>> property)
-        {
-            var body = property.Body is UnaryExpression unary ? unary.Operand : property.Body;
-            return ((MemberExpression)body).Member.Name;
         }
 
         private sealed class ValidationRule

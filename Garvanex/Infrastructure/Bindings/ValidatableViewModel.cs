@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
+using Garvanex.Infrastructure.Utililities;
 
 namespace Garvanex.Infrastructure.Bindings
 {
@@ -35,8 +36,7 @@ namespace Garvanex.Infrastructure.Bindings
         public void RegisterSubModel<TSubModel>(TSubModel subModel, Expression<Func<TSubModel>> property)
             where TSubModel : INotifyPropertyChanged
         {
-            var body = property.Body is UnaryExpression unary ? unary.Operand : property.Body;
-            var name = ((MemberExpression)body).Member.Name;
+            var name = ReflectionHelpers.GetMember(property).Name;
             subModel.PropertyChanged += (s, e) =>
             {
                 OnPropertyChanged(name);

@@ -16,8 +16,14 @@ namespace Garvanex.Infrastructure.Utililities
         /// <summary>The name of the property the expression reads: GetPropertyName&lt;Item, bool&gt;(x =&gt; x.IsChecked) is "IsChecked".</summary>
         public static string GetPropertyName<T, TValue>(Expression<Func<T, TValue>> property)
         {
-            var body = property.Body is UnaryExpression unary ? unary.Operand : property.Body;
-            return ((MemberExpression)body).Member.Name;
+            return GetMember(property).Name;
+        }
+
+        /// <summary>The member the expression reads, also through a conversion (x =&gt; (object)x.Count gives Count).</summary>
+        internal static MemberInfo GetMember(LambdaExpression expression)
+        {
+            var body = expression.Body is UnaryExpression unary ? unary.Operand : expression.Body;
+            return ((MemberExpression)body).Member;
         }
     }
 }
