@@ -18,7 +18,7 @@ namespace Ralsavel.Diagnostics
         [ThreadStatic]
         private static bool _writing;
 
-        public static string FileName { get; set; } = Path.Combine(
+        private static readonly string FileName = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "Garvanex", "Trace", Process.GetCurrentProcess().ProcessName + ".log");
 

@@ -6,7 +6,7 @@ namespace Ralsavel.Diagnostics
     /// Marks a logging or tracing wrapper, so that a stack renderer skips its frame and names the
     /// real caller.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
     public sealed class TracingIgnoreStackFrameAttribute : Attribute
     {
     }
