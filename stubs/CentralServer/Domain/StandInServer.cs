@@ -35,7 +35,7 @@ namespace CentralServer
         }
 
         /// <summary>True when the address (host, host:port or a URI) names this machine.</summary>
-        public static bool IsThisMachine(string address)
+        private static bool IsThisMachine(string address)
         {
             if (string.IsNullOrWhiteSpace(address))
                 return false;

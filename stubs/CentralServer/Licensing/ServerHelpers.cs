@@ -11,7 +11,7 @@ namespace CentralServer
     public static class ServerHelpers
     {
         /// <summary>The server's address: the CentralServerAddress app setting, else this machine.</summary>
-        public static string ServerAddress
+        private static string ServerAddress
         {
             get { return ConfigurationManager.AppSettings["CentralServerAddress"] ?? IPAddress.Loopback.ToString(); }
         }

@@ -11,6 +11,7 @@ namespace Garvanex.Data
     public class GarvanexConnection : IDisposable
     {
         private readonly object _lock = new object();
+        private readonly string _server;
         private Timer _watch;
         private string _user;
         private string _password;
@@ -18,11 +19,9 @@ namespace Garvanex.Data
         /// <param name="server">The server's address (a setting points it at this machine).</param>
         public GarvanexConnection(string server)
         {
-            Server = server;
+            _server = server;
             DataManager = new DataManager();
         }
-
-        public string Server { get; private set; }
 
         public bool IsConnected { get; private set; }
 
@@ -36,8 +35,8 @@ namespace Garvanex.Data
         {
             _user = user;
             _password = password;
-            if (!StandInServer.IsRunning(Server))
-                throw new InvalidOperationException(string.Format("The server {0} can't be reached.", Server));
+            if (!StandInServer.IsRunning(_server))
+                throw new InvalidOperationException(string.Format("The server {0} can't be reached.", _server));
             Login();
             _watch = new Timer(x => Watch(), null, 1000, 1000);
         }
@@ -46,9 +45,9 @@ namespace Garvanex.Data
         {
             var admin = StandInServer.Login(_user, _password);
             if (admin == null)
-                throw new UnauthorizedAccessException(string.Format("The server {0} refused the user {1}.", Server, _user));
+                throw new UnauthorizedAccessException(string.Format("The server {0} refused the user {1}.", _server, _user));
             DataManager.Snapshot = StandInServer.GetDomain();
-            DataManager.AdminSession = admin.Value ? new AdminSession(_user) : null;
+            DataManager.AdminSession = admin.Value ? new AdminSession() : null;
             IsConnected = true;
         }
 
@@ -56,7 +55,7 @@ namespace Garvanex.Data
         {
             lock (_lock)
             {
-                var running = StandInServer.IsRunning(Server);
+                var running = StandInServer.IsRunning(_server);
                 if (IsConnected == running)
                     return;
                 if (running)
@@ -97,11 +96,5 @@ namespace Garvanex.Data
 
     public class AdminSession
     {
-        public AdminSession(string user)
-        {
-            User = user;
-        }
-
-        public string User { get; private set; }
     }
 }
