@@ -20,11 +20,7 @@ namespace Garvanex.Views.Wizards
 
         public Func<bool> CanExecuteNextStepDelegate { get; set; }
 
-        public Func<bool> CanExecutePreviousStepDelegate { get; set; }
-
         public Func<bool> CanExecuteCancelDelegate { get; set; }
-
-        public Func<bool> CanExecuteOkDelegate { get; set; }
 
         /// <summary>Runs in place of going to the next step.</summary>
         public Action NextDelegate { get; set; }

@@ -17,8 +17,6 @@ namespace Garvanex.Views.Wizards
         protected readonly List<WizardStep> _steps = new List<WizardStep>();
         private int _currentStepIndex = -1;
 
-        public event EventHandler<StepChangedEventArgs> StepChanged;
-
         public event EventHandler<StepErrorEventArgs> StepError;
 
         /// <summary>Raised when the user asks to close the wizard; Cancel keeps it open.</summary>
@@ -122,9 +120,9 @@ namespace Garvanex.Views.Wizards
                     () => Offers(Commands.Next, CurrentStep?.CanExecuteNextStepDelegate) && (CurrentStep.NextDelegate != null || _currentStepIndex + 1 < _steps.Count)));
             if ((commands & Commands.Previous) != 0)
                 RegisterCommand(PreviousCommand = new HardCommand(ExecutePreviousCommand,
-                    () => Offers(Commands.Previous, CurrentStep?.CanExecutePreviousStepDelegate) && _currentStepIndex > 0));
+                    () => Offers(Commands.Previous) && _currentStepIndex > 0));
             if ((commands & Commands.Ok) != 0)
-                RegisterCommand(OkCommand = new HardCommand(ExecuteOkCommand, () => Offers(Commands.Ok, CurrentStep?.CanExecuteOkDelegate)));
+                RegisterCommand(OkCommand = new HardCommand(ExecuteOkCommand, () => Offers(Commands.Ok)));
             if ((commands & Commands.Cancel) != 0)
                 RegisterCommand(CancelCommand = new HardCommand(ExecuteCancelCommand, () => Offers(Commands.Cancel, CurrentStep?.CanExecuteCancelDelegate)));
         }
@@ -141,12 +139,11 @@ namespace Garvanex.Views.Wizards
         {
             var previous = CurrentStep;
             var step = _steps[index];
-            RunStepDelegate(previous, previous?.LeaveDelegate, step);
+            RunStepDelegate(previous?.LeaveDelegate, step);
             _currentStepIndex = index;
             OnPropertyChanged("CurrentStep");
             OnPropertyChanged("DisplayStep");
-            StepChanged?.Invoke(this, new StepChangedEventArgs(previous, step));
-            RunStepDelegate(step, step.EnterDelegate, previous);
+            RunStepDelegate(step.EnterDelegate, previous);
             UpdateState();
         }
 
@@ -160,7 +157,7 @@ namespace Garvanex.Views.Wizards
             return SetProperty2(ref field, value, propertyName);
         }
 
-        private void RunStepDelegate(WizardStep step, Action<WizardStep> action, WizardStep other)
+        private void RunStepDelegate(Action<WizardStep> action, WizardStep other)
         {
             if (action == null)
                 return;
@@ -170,7 +167,7 @@ namespace Garvanex.Views.Wizards
             }
             catch (Exception exception) when (StepError != null)
             {
-                StepError(this, new StepErrorEventArgs(step, exception));
+                StepError(this, new StepErrorEventArgs(exception));
             }
         }
     }
