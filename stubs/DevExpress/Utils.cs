@@ -14,9 +14,7 @@ namespace DevExpress.Utils
 	public enum HorzAlignment
 	{
 		Default,
-		Near,
-		Center,
-		Far
+		Center
 	}
 
 	public class AppearanceOptions
@@ -24,7 +22,6 @@ namespace DevExpress.Utils
 		public bool UseBackColor { get; set; }
 		public bool UseForeColor { get; set; }
 		public bool UseFont { get; set; }
-		public bool UseTextOptions { get; set; }
 	}
 
 	public class TextOptions
@@ -63,9 +60,6 @@ namespace DevExpress.Utils.Drawing
 	public enum ObjectState
 	{
 		Normal = 0,
-		Hot = 1,
-		Pressed = 2,
-		Disabled = 4,
-		Selected = 8
+		Disabled = 4
 	}
 }

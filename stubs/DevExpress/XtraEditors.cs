@@ -77,10 +77,6 @@ namespace DevExpress.XtraEditors.Repository
 
 	public class RepositoryItemProgressBar : RepositoryItem
 	{
-		public int Minimum { get; set; }
-		public int Maximum { get; set; } = 100;
-		public bool ShowTitle { get; set; } = true;
-
 		public override BaseEditViewInfo CreateViewInfo()
 		{
 			return new ProgressBarViewInfo(this);
@@ -119,7 +115,7 @@ namespace DevExpress.XtraEditors.ViewInfo
 		protected void DrawText(Graphics g, string text, Rectangle bounds, HorzAlignment alignment)
 		{
 			var flags = TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine |
-				(alignment == HorzAlignment.Center ? TextFormatFlags.HorizontalCenter : alignment == HorzAlignment.Far ? TextFormatFlags.Right : TextFormatFlags.Left);
+				(alignment == HorzAlignment.Center ? TextFormatFlags.HorizontalCenter : TextFormatFlags.Left);
 			var color = (State & ObjectState.Disabled) != 0 ? SystemColors.GrayText : Appearance.GetForeColor(SystemColors.WindowText);
 			TextRenderer.DrawText(g, text ?? "", Font ?? Control.DefaultFont, Rectangle.Inflate(bounds, -3, 0), color, flags);
 		}
@@ -160,15 +156,13 @@ namespace DevExpress.XtraEditors.ViewInfo
 
 		public override void Draw(Graphics g)
 		{
-			var item = (RepositoryItemProgressBar)Item;
-			var value = EditValue == null ? item.Minimum : Convert.ToDouble(EditValue);
-			var part = Math.Max(0, Math.Min(1, (value - item.Minimum) / Math.Max(1, item.Maximum - item.Minimum)));
+			var value = EditValue == null ? 0 : Convert.ToDouble(EditValue);
+			var part = Math.Max(0, Math.Min(1, value / 100));
 			var bar = Rectangle.Inflate(Bounds, -3, -3);
 			g.FillRectangle(SystemBrushes.Window, bar);
 			g.FillRectangle(SystemBrushes.Highlight, bar.X, bar.Y, (int)(bar.Width * part), bar.Height);
 			g.DrawRectangle(SystemPens.ControlDark, bar.X, bar.Y, bar.Width - 1, bar.Height - 1);
-			if (item.ShowTitle)
-				DrawText(g, string.Format("{0:0}%", part * 100), bar, HorzAlignment.Center);
+			DrawText(g, string.Format("{0:0}%", part * 100), bar, HorzAlignment.Center);
 		}
 	}
 }

@@ -112,13 +112,11 @@ namespace DevExpress.XtraGrid.Columns
 	public class OptionsColumn
 	{
 		public bool ReadOnly { get; set; }
-		public bool AllowEdit { get; set; } = true;
 		public DefaultBoolean AllowSort { get; set; }
 	}
 
 	public class FormatInfo
 	{
-		public string FormatString { get; set; } = "";
 		public IFormatProvider Format { get; set; }
 	}
 
@@ -189,39 +187,30 @@ namespace DevExpress.XtraGrid.Views.Base
 
 	public class CustomColumnDisplayTextEventArgs : EventArgs
 	{
-		public CustomColumnDisplayTextEventArgs(GridColumn column, int listSourceRowIndex, object value, string displayText)
+		public CustomColumnDisplayTextEventArgs(GridColumn column, int listSourceRowIndex, string displayText)
 		{
 			Column = column;
 			ListSourceRowIndex = listSourceRowIndex;
-			Value = value;
 			DisplayText = displayText;
 		}
 
 		public GridColumn Column { get; }
 		public int ListSourceRowIndex { get; }
-		public object Value { get; }
 		public string DisplayText { get; set; }
 	}
 
 	public class RowCellCustomDrawEventArgs : EventArgs
 	{
-		public RowCellCustomDrawEventArgs(Graphics graphics, int rowHandle, GridColumn column, Rectangle bounds, object cellValue, string displayText)
+		public RowCellCustomDrawEventArgs(Graphics graphics, int rowHandle, GridColumn column)
 		{
 			Graphics = graphics;
 			RowHandle = rowHandle;
 			Column = column;
-			Bounds = bounds;
-			CellValue = cellValue;
-			DisplayText = displayText;
 		}
 
 		public Graphics Graphics { get; }
 		public int RowHandle { get; }
 		public GridColumn Column { get; }
-		public Rectangle Bounds { get; }
-		public object CellValue { get; }
-		public string DisplayText { get; set; }
-		public bool Handled { get; set; }
 	}
 }
 
@@ -229,23 +218,19 @@ namespace DevExpress.XtraGrid.Views.Grid
 {
 	public class RowCellClickEventArgs : MouseEventArgs
 	{
-		public RowCellClickEventArgs(MouseEventArgs e, int rowHandle, GridColumn column, object cellValue)
+		public RowCellClickEventArgs(MouseEventArgs e, int rowHandle, GridColumn column)
 			: base(e.Button, e.Clicks, e.X, e.Y, e.Delta)
 		{
 			RowHandle = rowHandle;
 			Column = column;
-			CellValue = cellValue;
 		}
 
 		public int RowHandle { get; }
 		public GridColumn Column { get; }
-		public object CellValue { get; }
-		public bool Handled { get; set; }
 	}
 
 	public class GridHitInfo
 	{
-		public Point HitPoint { get; internal set; }
 		public int RowHandle { get; internal set; } = GridView.InvalidRowHandle;
 		public GridColumn Column { get; internal set; }
 		public bool InRow { get { return RowHandle != GridView.InvalidRowHandle; } }
@@ -308,7 +293,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 		public GridOptionsNavigation OptionsNavigation { get; } = new GridOptionsNavigation();
 		public GridOptionsSelection OptionsSelection { get; } = new GridOptionsSelection();
 		public GridOptionsView OptionsView { get; } = new GridOptionsView();
-		public int RowHeight { get; set; } = -1;
 
 		public int RowCount
 		{
@@ -323,7 +307,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 				if (_focusedRowHandle == value)
 					return;
 				_focusedRowHandle = value;
-				FocusedRowChanged?.Invoke(this, EventArgs.Empty);
 				LayoutChanged();
 			}
 		}
@@ -333,7 +316,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 		public event EventHandler<CustomColumnDisplayTextEventArgs> CustomColumnDisplayText;
 		public event EventHandler<CustomRowCellEditEventArgs> CustomRowCellEdit;
 		public event EventHandler DataManagerReset;
-		public event EventHandler FocusedRowChanged;
 
 		public void BeginInit() { }
 
@@ -367,10 +349,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 		{
 			var value = GetRowCellValue(rowHandle, column);
 			var format = column.DisplayFormat;
-			var text = format.Format != null || format.FormatString.Length != 0
-				? string.Format(format.Format, "{0" + (format.FormatString.Length != 0 ? ":" + format.FormatString : "") + "}", value)
-				: Convert.ToString(value);
-			var e = new CustomColumnDisplayTextEventArgs(column, rowHandle, value, text);
+			var text = format.Format != null ? string.Format(format.Format, "{0}", value) : Convert.ToString(value);
+			var e = new CustomColumnDisplayTextEventArgs(column, rowHandle, text);
 			CustomColumnDisplayText?.Invoke(this, e);
 			return e.DisplayText;
 		}
@@ -383,11 +363,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 		public void LayoutChanged()
 		{
 			GridControl?.Invalidate();
-		}
-
-		public void RefreshData()
-		{
-			LayoutChanged();
 		}
 
 		/// <summary>Sets each visible column's width to fit its caption and its cells' texts.</summary>
@@ -407,7 +382,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public GridHitInfo CalcHitInfo(Point point)
 		{
-			var hit = new GridHitInfo { HitPoint = point };
+			var hit = new GridHitInfo();
 			var layout = CalcLayout();
 			if (point.Y < layout.HeaderHeight)
 				return hit;
@@ -421,7 +396,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		protected virtual int CalcRowHeight(Font font)
 		{
-			return RowHeight > 0 ? RowHeight : font.Height + 8;
+			return font.Height + 8;
 		}
 
 		IEnumerable<GridColumn> VisibleColumns
@@ -495,7 +470,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			viewInfo.Appearance = column.AppearanceCell;
 			viewInfo.Font = Appearance.Row.GetFont(GridControl.Font);
 			viewInfo.CalcViewInfo(null);
-			return new GridCellInfo(rowHandle, column, bounds, viewInfo);
+			return new GridCellInfo(bounds, viewInfo);
 		}
 
 		internal void Draw(Graphics g)
@@ -525,10 +500,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 						var cell = _viewInfo.GetGridCellInfo(row, column.Key);
 						using (var brush = new SolidBrush(back))
 							g.FillRectangle(brush, cell.Bounds);
-						var e = new RowCellCustomDrawEventArgs(g, row, column.Key, cell.Bounds, cell.ViewInfo.EditValue, cell.ViewInfo.DisplayText);
-						CustomDrawCell?.Invoke(this, e);
-						if (!e.Handled)
-							cell.ViewInfo.Draw(g);
+						CustomDrawCell?.Invoke(this, new RowCellCustomDrawEventArgs(g, row, column.Key));
+						cell.ViewInfo.Draw(g);
 						if (OptionsView.ShowHorizontalLines != DefaultBoolean.False)
 							g.DrawLine(linePen, cell.Bounds.Left, cell.Bounds.Bottom - 1, cell.Bounds.Right, cell.Bounds.Bottom - 1);
 						if (OptionsView.ShowVerticalLines != DefaultBoolean.False)
@@ -545,11 +518,10 @@ namespace DevExpress.XtraGrid.Views.Grid
 			FocusedRowHandle = hit.RowHandle;
 			if (!hit.InRowCell)
 				return;
-			var args = new RowCellClickEventArgs(e, hit.RowHandle, hit.Column, GetRowCellValue(hit.RowHandle, hit.Column));
-			RowCellClick?.Invoke(this, args);
-			if (!args.Handled && args.CellValue is bool && OptionsBehavior.Editable && !OptionsBehavior.ReadOnly &&
-				hit.Column.OptionsColumn.AllowEdit && !hit.Column.OptionsColumn.ReadOnly)
-				SetRowCellValue(hit.RowHandle, hit.Column, !(bool)args.CellValue);
+			var value = GetRowCellValue(hit.RowHandle, hit.Column);
+			RowCellClick?.Invoke(this, new RowCellClickEventArgs(e, hit.RowHandle, hit.Column));
+			if (value is bool && OptionsBehavior.Editable && !OptionsBehavior.ReadOnly && !hit.Column.OptionsColumn.ReadOnly)
+				SetRowCellValue(hit.RowHandle, hit.Column, !(bool)value);
 		}
 	}
 }
@@ -558,16 +530,12 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
 {
 	public class GridCellInfo
 	{
-		public GridCellInfo(int rowHandle, GridColumn column, Rectangle bounds, BaseEditViewInfo viewInfo)
+		public GridCellInfo(Rectangle bounds, BaseEditViewInfo viewInfo)
 		{
-			RowHandle = rowHandle;
-			Column = column;
 			Bounds = bounds;
 			ViewInfo = viewInfo;
 		}
 
-		public int RowHandle { get; }
-		public GridColumn Column { get; }
 		public Rectangle Bounds { get; }
 		public BaseEditViewInfo ViewInfo { get; }
 	}
