@@ -1,4 +1,5 @@
-// Stand-in for the central server's product types: the edition a server runs, given by its licence.
+// Stand-in for the central server's product types: the edition a server runs, given by its licence (the stand-in
+// server has none).
 using System.ComponentModel;
 
 namespace CentralServer
@@ -7,17 +8,5 @@ namespace CentralServer
     {
         [Description("No licence")]
         Unlicensed = 0,
-
-        [Description("Full HD (free)")]
-        FreeFullHd = 1,
-
-        [Description("Trial")]
-        Trial = 2,
-
-        [Description("Evaluation")]
-        Evaluation = 3,
-
-        [Description("Professional")]
-        Professional = 4,
     }
 }

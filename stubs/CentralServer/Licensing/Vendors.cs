@@ -3,7 +3,6 @@ namespace CentralServer
 {
     public enum Vendors
     {
-        Unknown = 0,
         Garvanex = 1,
     }
 }
