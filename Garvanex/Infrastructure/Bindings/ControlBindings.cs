@@ -15,7 +15,7 @@ namespace Garvanex.Infrastructure.Bindings
     /// property is read again when PropertyChanged names it or names nothing (all changed). Clear
     /// removes every binding.
     /// </summary>
-    public partial class ControlBindings
+    public class ControlBindings
     {
         private readonly List<Action> _removers = new List<Action>();
 
@@ -119,6 +119,12 @@ namespace Garvanex.Infrastructure.Bindings
             show();
             viewModel.PropertyChanged += changed;
             _removers.Add(() => viewModel.PropertyChanged -= changed);
+        }
+
+        /// <summary>Keeps a helper of the bindings (an error manager...) until Clear, which disposes it.</summary>
+        public void Register(IDisposable item)
+        {
+            _removers.Add(item.Dispose);
         }
 
         /// <summary>Removes every binding.</summary>

@@ -122,6 +122,12 @@ namespace Garvanex.Infrastructure.Bindings
             ValidationErrorRaised?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>Lets a closed view model close a dialog again (for one that shows its dialog more than once).</summary>
+        protected void Reopen()
+        {
+            _isClosed = false;
+        }
+
         /// <summary>Adds a command whose state UpdateState re-evaluates.</summary>
         protected void RegisterCommand(ICommand command)
         {
