@@ -120,8 +120,6 @@ namespace Garvanex.ArchiveBackupWizard
 
         public ArchiveBackupSession Session { get; private set; }
 
-        public ArchiveBackupFlowKind Flow { get; private set; }
-
         public ChannelSelectionViewModel ChannelSelection { get; private set; }
 
         public StatisticProgressViewModel StatisticProgress { get; private set; }
@@ -137,7 +135,6 @@ namespace Garvanex.ArchiveBackupWizard
         /// <summary>Goes to the first page of the flow.</summary>
         public void SetFlow(ArchiveBackupFlowKind flow)
         {
-            Flow = flow;
             switch (flow)
             {
                 case ArchiveBackupFlowKind.Backup:
