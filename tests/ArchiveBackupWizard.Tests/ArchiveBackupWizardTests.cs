@@ -370,7 +370,8 @@ namespace ArchiveBackupWizard.Tests
             StandInServer.BytesPerSecond = 16 * 1024;
             wizard.TrackSelection.BackupLocation = _exports;
             wizard.NextCommand.Execute(null);
-            WaitFor(() => wizard.DownloadProgress.CanCancel && wizard.Session.Progress.ProcessedSize > 9000);
+            // The task is saved while the download runs, on the first progress the page takes.
+            WaitFor(() => wizard.DownloadProgress.CanCancel && wizard.Session.Progress.ProcessedSize > 9000 && Session.LoadArchiveBackupTask() != null);
             StandInServer.BytesPerSecond = 10 * 1024 * 1024;
             wizard.CancelCommand.Execute(null);
             Assert.Equal(ArchiveBackupStepKind.FinishOption, wizard.CurrentStep.ViewKind);
