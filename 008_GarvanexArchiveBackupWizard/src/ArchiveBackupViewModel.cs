@@ -164,9 +164,13 @@ namespace Garvanex.ArchiveBackupWizard
                 GoToStep(Steps.IndexOf(_allSteps[ArchiveBackupStepKind.FinishOption]));
         }
 
+        /// <summary>Fails with the platform's message for the code; where it gives none, the wizard's own text and the code.</summary>
         public void Fail(int hResult)
         {
-            Fail(Marshal.GetExceptionForHR(hResult) ?? new InvalidOperationException(Resources.ArchiveBackupViewModel_Fail_Unknown));
+            var exception = Marshal.GetExceptionForHR(hResult);
+            if (exception == null || string.IsNullOrEmpty(exception.Message))
+                exception = new InvalidOperationException(string.Format("{0} (0x{1:X8})", Resources.ArchiveBackupViewModel_Fail_Unknown, hResult));
+            Fail(exception);
         }
 
         /// <summary>Cleans up: deletes the files downloaded so far and the task, and shows the backup as cancelled.</summary>
