@@ -69,6 +69,7 @@ namespace HardwareWizard.Tests
                 await RunTest(wizard);
                 Assert.Contains("Testing 50%", texts);
                 Assert.Equal(new[] { GpuStatus.Passed, GpuStatus.Failed }, wizard.GpuTable.Items.Select(x => x.Status).ToArray());
+                Assert.Equal(new[] { "Succeeded", "Failed" }, wizard.GpuTable.Items.Select(x => x.StatusText));
                 Assert.True(wizard.GpuTable.Items[0].IsDecoding);
                 Assert.False(wizard.GpuTable.Items[1].CanDecode);
                 Assert.Contains(wizard.LogViewModel.Events, x => x.Text.StartsWith("Performance test for 3840x2160 resolution completed"));

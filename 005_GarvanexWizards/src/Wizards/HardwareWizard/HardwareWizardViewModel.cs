@@ -734,6 +734,7 @@ namespace Garvanex.Wizards.Wizards.HardwareWizard
                         if (cancellationToken.IsCancellationRequested)
                             return;
 
+                        item.StatusText = item.TestStatus.FormatWith(UiGlobals.FormaterCollection.EnumDisplayNameFormatter);
                         item.Update();
                     });
 
