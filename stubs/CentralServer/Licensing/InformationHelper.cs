@@ -3,10 +3,10 @@ namespace CentralServer
 {
     public static class InformationHelper
     {
-        /// <summary>The edition the server runs: that of its licence, unlicensed without one.</summary>
+        /// <summary>The edition the server runs: that of its licence, unlicensed without one it can read.</summary>
         public static ProductTypes GetServerProductType()
         {
-            var license = ServerHelpers.GetLicense();
+            var license = ServerHelpers.CheckServer() ? ServerHelpers.GetLicense() : null;
             return license != null ? license.ProductType : ProductTypes.Unlicensed;
         }
 
