@@ -139,9 +139,12 @@ namespace VMSManagedDatabases
 					throw new InvalidOperationException("Not connected");
 				}
 
+				// An empty batch leaves the stored sync position as it is.
+				if (records.Count == 0)
+					return;
+
 				var externalRecords = new List<ExternalAuditRecord>();
-				// Sync info records the newest time and highest id over the batch; with an empty
-				// list it stores time -1 and id 0.
+				// Sync info records the newest time and highest id over the batch.
 				double lastTime = -1;
 				long lastId = 0;
 
@@ -459,7 +462,9 @@ namespace VMSManagedDatabases
 							// stop using the connection first.
 							_session = null;
 							_databaseEventHandler?.OnDisconnected(1, null);
-							session.Dispose();
+							// An insert still running on the connection finishes first.
+							lock (_insertSyncLock)
+								session.Dispose();
 							session = null;
 							delay.Reset();
 							continue;

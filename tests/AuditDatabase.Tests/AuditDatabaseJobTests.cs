@@ -80,6 +80,7 @@ namespace AuditDatabase.Tests
 
             database.InsertRecords(new List<AuditRecord> { Record(1, Today + 0.1), Record(2, Today + 0.3) });
             database.InsertRecords(new List<AuditRecord> { Record(4, Today + 0.2), Record(3, Today + 0.4) });
+            database.InsertRecords(new List<AuditRecord>());
 
             var syncInfo = database.GetLastSyncInfo();
             Assert.Equal(4, syncInfo.RefId);
