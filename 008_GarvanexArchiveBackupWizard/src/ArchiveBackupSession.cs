@@ -230,7 +230,7 @@ namespace Garvanex.ArchiveBackupWizard
 
             try
             {
-                return await Task.Factory.StartNew(CopyPortablePlayer);
+                return await RunAndWaitTaskAsync(Task.Factory.StartNew(CopyPortablePlayer), TaskKind.CopyPortablePlayer);
             }
             catch (Exception ex)
             {

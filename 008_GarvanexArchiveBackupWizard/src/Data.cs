@@ -221,10 +221,11 @@ namespace Garvanex.ArchiveBackupWizard
             {
               // A file with SelectedSize 0 counts as completed.
               file.IsCompleted = file.ProcessedSize >= file.SelectedSize;
-              // Counts every file, whether or not it is selected.
-              SelectedFilesCount++;
+              // Counts only the files that are selected.
+              if (file.IsSelected)
+                SelectedFilesCount++;
 
-              if (file.IsCompleted)
+              if (file.IsSelected && file.IsCompleted)
                 CompletedFilesCount++;
             }
 

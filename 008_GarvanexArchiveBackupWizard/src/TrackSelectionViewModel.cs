@@ -91,8 +91,8 @@ namespace Garvanex.ArchiveBackupWizard
                 // stops overwriting it.
                 if (PropertyChangedNotifier.SetField(ref _backupFolderName, value))
                 {
-                    // This also runs when GenerateFolderName assigns a new name, so automatic
-                    // naming is switched off after the first generated name.
+                    // This also runs when GenerateFolderName assigns a new name, which then
+                    // switches automatic naming back on.
                     AutoBackupFolderName = false;
                 }
                 // The destination and its errors are recomputed even when the value is unchanged,
@@ -314,6 +314,7 @@ namespace Garvanex.ArchiveBackupWizard
             var folder = string.Format("{0} {1:yyyy-MM-dd HH-mm}", channelNamePart, DateTime.Now);
             folder = ReplaceInvalidChars(folder);
             BackupFolderName = folder;
+            AutoBackupFolderName = true;
         }
 
         private void TrackSelectionViewModel_Updating(object sender, EventArgs e)

@@ -109,6 +109,11 @@ namespace ArchiveBackupWizard.Tests
             wizard.NextCommand.Execute(null);
             Assert.True(wizard.StatisticProgress.IsBusy);
             Assert.False(wizard.NextCommand.CanExecute(null));
+            // Copying the player is one more session operation: refused while another runs.
+            wizard.Session.IncludePortablePlayer = true;
+            var copy = wizard.Session.CopyPortablePlayerAsync();
+            WaitFor(() => copy.IsCompleted);
+            Assert.NotEqual(0, copy.Result.hResult);
             WaitFor(() => wizard.StatisticProgress.ProgressText.Contains("1 of 2"));
 
             wizard.StatisticProgress.ProgressCommand.Execute(null);
@@ -304,6 +309,7 @@ namespace ArchiveBackupWizard.Tests
             progress.Streams.Add(new StreamProgress { TrackGuid = Gate, Server = "s", Id = "a", Type = RecordingStreamTypes.Audio, TotalSize = 50, Enabled = false });
             progress.Streams[0].Files.Add(new FileProgress { MdatFileName = "1.mdat", MixtFileName = "1.mixt", TotalSize = 60, ProcessedSize = 60 });
             progress.Streams[0].Files.Add(new FileProgress { MdatFileName = "2.mdat", MixtFileName = "2.mixt", TotalSize = 40, ProcessedSize = 10 });
+            progress.Streams[1].Files.Add(new FileProgress { MdatFileName = "3.mdat", MixtFileName = "3.mixt", TotalSize = 50 });
             data.Update(progress);
             data.Update(progress);
             data.Recalcualte();
@@ -311,11 +317,12 @@ namespace ArchiveBackupWizard.Tests
             var channel = data.Channels.Single();
             var track = channel.Tracks.Single();
             Assert.True(channel.IsSelected && track.IsSelected);
-            Assert.Equal(6, data.Objects.Count);
+            Assert.Equal(7, data.Objects.Count);
             Assert.Equal(150UL, track.TotalSize);
             Assert.Equal(100UL, track.SelectedSize);
             Assert.Equal(100UL, data.SelectedSize);
             Assert.Equal(1, data.CompletedFilesCount);
+            Assert.Equal(2, data.SelectedFilesCount);
             Assert.False(track.IsCompleted);
         }
 
