@@ -10,7 +10,7 @@ namespace ManagedReports.Snapshots
     {
         public static byte[] Convert(Stream imageStream)
         {
-            var srv = new RichEditDocumentServer();
+            using var srv = new RichEditDocumentServer();
             var doc = srv.Document;
             RichEditHelper.InitializeDocument(doc);
             var p = doc.Paragraphs.Append();
@@ -29,7 +29,7 @@ namespace ManagedReports.Snapshots
                 PdfOptions.Update(options);
 
                 srv.ExportToPdf(ms, options);
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 

@@ -167,7 +167,7 @@ namespace ManagedReports.Snapshots
             using (var ms = new MemoryStream())
             {
                 _srv.ExportToPdf(ms, GetExportOptions());
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 
