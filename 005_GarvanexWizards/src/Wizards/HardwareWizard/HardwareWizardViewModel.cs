@@ -57,7 +57,7 @@ namespace Garvanex.Wizards.Wizards.HardwareWizard
 
             CreateHelpCommand();
 
-            _elevated = true;
+            _elevated = IsAdministrator();
 
             _configurationManager.Initialize();
             GpuTable = new GpuTable();
@@ -427,6 +427,7 @@ namespace Garvanex.Wizards.Wizards.HardwareWizard
         private async void ExecuteTestGpuCommand()
         {
             _testCancellationTokenSource = new CancellationTokenSource();
+            _messageCancellationToken = _testCancellationTokenSource.Token;
 
             try
             {
