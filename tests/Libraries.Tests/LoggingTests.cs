@@ -45,6 +45,36 @@ namespace Libraries.Tests
     }
 
     [Fact]
+    public void Stack_renders_empty_for_an_event_without_a_stack_trace()
+    {
+      NLog.LogManager.ThrowExceptions = true;
+      try
+      {
+        Assert.Equal("Info||||m|", Target.Layout.Render(new NLog.LogEventInfo(NLog.LogLevel.Info, "x", "m")));
+      }
+      finally
+      {
+        NLog.LogManager.ThrowExceptions = false;
+      }
+    }
+
+    [Fact]
+    public void Device_floats_parse_with_a_dot_whatever_the_culture()
+    {
+      var parse = typeof(Logger).Assembly.GetType("VMSManagedDevices.Onvif.XmlUtils").GetMethod("ParseAsFloat");
+      var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+      System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+      try
+      {
+        Assert.Equal(1.5f, parse.Invoke(null, new object[] { "1.5" }));
+      }
+      finally
+      {
+        System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+      }
+    }
+
+    [Fact]
     public void Scopes_by_kind_of_state()
     {
       var logger = Logger.Default;

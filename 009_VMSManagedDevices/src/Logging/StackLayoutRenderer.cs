@@ -11,7 +11,7 @@ namespace Logging
 
     protected override void Append(System.Text.StringBuilder builder, NLog.LogEventInfo logEvent)
     {
-      var stackFrames = logEvent.StackTrace.GetFrames();
+      var stackFrames = logEvent.StackTrace?.GetFrames();
       builder.Append(FormatStackFrame(GetLowerStackFrame(logEvent.StackTrace, logEvent.UserStackFrameNumber)));
     }
 
@@ -32,8 +32,8 @@ namespace Logging
     /// </summary>
     private static System.Diagnostics.StackFrame GetLowerStackFrame(System.Diagnostics.StackTrace stackTrace, int strart)
     {
-      var sf = stackTrace.GetFrames();
-      // GetFrames can return null when no frames were captured; that yields no frame.
+      var sf = stackTrace?.GetFrames();
+      // An event without a captured stack trace, or GetFrames returning null, yields no frame.
       if (sf == null) return null;
       for (int i = strart; i < sf.Length; i++)
       {

@@ -1,6 +1,7 @@
 namespace VMSManagedDevices.Onvif
 {
 	using System;
+	using System.Globalization;
 	using System.IO;
 	using System.Linq;
 	using System.Text.RegularExpressions;
@@ -52,8 +53,8 @@ namespace VMSManagedDevices.Onvif
 
 		public static float? ParseAsFloat(string text)
 		{
-			// Parsing uses the current culture, so the decimal separator depends on the machine.
-			if (!float.TryParse(text, out float value))
+			// Devices send XML numbers, so the decimal separator is a dot on every machine.
+			if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
 				return default;
 
 			return value;
