@@ -955,7 +955,7 @@ namespace VMSManagedDevices.Onvif
         /// </summary>
         private DeviceEvent ParseMotionMessage(string topic, Message message, DeviceEventRepeater deviceEventRepeater)
         {
-            var motionItem = message.Data?.SimpleItem
+            var motionItem = message.Data?.SimpleItem?
                 .FirstOrDefault(x => string.Equals(x.Name, "State", StringComparison.OrdinalIgnoreCase) ||
                                      string.Equals(x.Name, "motion", StringComparison.OrdinalIgnoreCase) ||
                                      string.Equals(x.Name, "MotionActive", StringComparison.OrdinalIgnoreCase));

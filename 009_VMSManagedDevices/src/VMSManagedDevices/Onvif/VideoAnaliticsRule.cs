@@ -34,7 +34,7 @@ namespace VMSManagedDevices.Onvif
 
                 // Only a Boolean item type gets the on/off flag; every other or unknown type gets
                 // None.
-                var eventFlag = XmlDataTypeConverter.Default.GetXmlDataType(xmlDataTypeName) == XmlDataType.Boolean
+                var eventFlag = XmlDataTypeConverter.Default.GetXmlDataType(xmlDataTypeName) == XmlDataTypeConverter.XmlDataType.Boolean
                     ? VcaRuleDef.RuleFlags.BoolState
                     : VcaRuleDef.RuleFlags.None;
 

@@ -124,9 +124,9 @@ namespace VMSManagedDevices.Onvif.Clients
             // it is compared, so the caller's object is changed by this call.
             Helpers.ApplyConfigurationOptions(configuration, filter);
 
-            OnvifVideoEncoderConfiguration existingEncoder = profile.VideoEncoderConfiguration;
-            // A profile without a video encoder compares against null, which is left to the
-            // matcher to decide.
+            OnvifVideoEncoderConfiguration existingEncoder = profile?.VideoEncoderConfiguration;
+            // An unknown profile or one without a video encoder compares against null, which is
+            // left to the matcher to decide.
             VideoEncoderConfiguration existingConfiguration = existingEncoder == null ? null : CreateVideoEncoderConfiguration(existingEncoder);
 
             return Helpers.IsVideoEncoderConfigurationMatched(configuration, existingConfiguration);
@@ -182,6 +182,8 @@ namespace VMSManagedDevices.Onvif.Clients
                 throw new ArgumentNullException("context");
 
             Profile profile = GetProfile(profileToken, context);
+            if (profile == null)
+                return null;
 
             ProfileConfigurationInternal configuration = new ProfileConfigurationInternal
             {
@@ -932,7 +934,7 @@ namespace VMSManagedDevices.Onvif.Clients
                 MediaVersion = Version,
             };
 
-            foreach (VideoSourceConfiguration videoSourceConfigurtion in videoSource)
+            foreach (VideoSourceConfiguration videoSourceConfigurtion in videoSource ?? new VideoSourceConfiguration[0])
             {
                 // Deduplicated because the camera may list one configuration more than once.
                 if (configuration.VideoSourceConfigurations.Any(x => x.Token == videoSourceConfigurtion.token))
@@ -948,7 +950,7 @@ namespace VMSManagedDevices.Onvif.Clients
                 configuration.VideoSourceConfigurations.Add(configurationInternal);
             }
 
-            foreach (Profile profile in profiles)
+            foreach (Profile profile in profiles ?? new Profile[0])
             {
                 if (profile.VideoSourceConfiguration == null)
                     continue;
@@ -986,7 +988,7 @@ namespace VMSManagedDevices.Onvif.Clients
 
         /// <summary>
         /// Returns null when the profile list is unavailable or the token matches no profile;
-        /// several callers then dereference the result.
+        /// SetVideoEncoderConfiguration then dereferences the result.
         /// </summary>
         private Profile GetProfile(string profileToken, Context context)
         {

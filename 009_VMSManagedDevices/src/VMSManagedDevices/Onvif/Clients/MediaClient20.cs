@@ -274,13 +274,12 @@ namespace VMSManagedDevices.Onvif.Clients
         throw new ArgumentNullException(nameof(context));
 
       var profile = GetProfile(profileToken, context);
-      // Throws on an unknown profile token or a profile without a video encoder, since GetProfile
-      // returns null and these accesses aren't null-guarded.
-      var existingEncoder = profile.Configurations.VideoEncoder;
+      // An unknown profile token or a profile without a video encoder compares against null.
+      var existingEncoder = profile?.Configurations?.VideoEncoder;
       var configurationOptions = GetVideoEncoderConfigurationOptions(profileToken, context);
       var options = CreateVideoEncoderConfigurationOptions(configurationOptions);
       configuration.ApplyConfigurationOptions(options);
-      return configuration.IsVideoEncoderConfigurationMatched(existingEncoder.Get(CreateVideoEncoderConfiguration));
+      return configuration.IsVideoEncoderConfigurationMatched(existingEncoder?.Get(CreateVideoEncoderConfiguration));
     }
 
     public void SetVideoEncoderConfiguration(string profileToken, VideoEncoderConfiguration configuration, Context context)
@@ -323,6 +322,8 @@ namespace VMSManagedDevices.Onvif.Clients
         throw new ArgumentNullException(nameof(context));
 
       var profile = GetProfile(profileToken, context);
+      if (profile == null)
+        return null;
       var result = new ProfileConfigurationInternal
       {
         Token = profile.token,
@@ -606,7 +607,7 @@ namespace VMSManagedDevices.Onvif.Clients
 
     private IEnumerable<VideoEncoderConfigurationOptions> CreateVideoEncoderConfigurationOptions(IEnumerable<VideoEncoder2ConfigurationOptions> configurationOptions)
     {
-      return configurationOptions.Select(CreateVideoEncoderConfigurationOptions).Where(options => options != null);
+      return configurationOptions?.Select(CreateVideoEncoderConfigurationOptions).Where(options => options != null) ?? Enumerable.Empty<VideoEncoderConfigurationOptions>();
     }
 
     private VideoEncoderConfigurationOptions CreateVideoEncoderConfigurationOptions(VideoEncoder2ConfigurationOptions source)
@@ -770,7 +771,7 @@ namespace VMSManagedDevices.Onvif.Clients
       };
 
       // Duplicate video source tokens are skipped, keeping the first seen.
-      foreach (var x in videoSourceConfigurations)
+      foreach (var x in videoSourceConfigurations ?? new VideoSourceConfiguration[0])
       {
         if (configuration.VideoSourceConfigurations.Any(y => (y.Token == x.token)))
           continue;
@@ -785,7 +786,7 @@ namespace VMSManagedDevices.Onvif.Clients
         configuration.VideoSourceConfigurations.Add(videoSourceConfiguration);
       }
 
-      foreach (var profile in profiles)
+      foreach (var profile in profiles ?? new MediaProfile[0])
       {
         var profileConfiguration = new ProfileConfigurationInternal
         {

@@ -79,14 +79,16 @@ namespace VMSManagedDevices.Onvif.Clients
             if (imagingClient == null)
                 return;
 
-            // GetContinuousFocusSpeed may return null. This branch reads Min and Max, so it
-            // expects the imaging service to report a continuous speed range.
+            // GetContinuousFocusSpeed may return null; a source without a continuous speed range
+            // gets no move.
             var speedRange = GetContinuousFocusSpeed(profileConfiguration.VideoSourceConfiguration.SourceToken,
                 context);
             // A direction within 1e-6 of zero counts as a request to stop focusing rather than a
             // move at zero speed.
             if (Math.Abs(direction) > 1e-6)
             {
+                if (speedRange == null)
+                    return;
                 // With a signed range the sign of direction picks the end: range -1..1 and
                 // direction -0.5 gives -(-0.5)*(-1) = -0.5. With a non-negative range direction is
                 // scaled across it: range 0..8 and direction 0.5 gives 0.5*8+0 = 4.
@@ -378,14 +380,14 @@ namespace VMSManagedDevices.Onvif.Clients
 
             // Continuous focus is reported only when the focus speed range spans more than 1e-6,
             // so a range such as 0..0 is ignored.
-            var speedRange = GetContinuousFocusSpeed(profileConfiguration.VideoSourceConfiguration.SourceToken,
-                context);
+            var sourceToken = profileConfiguration.VideoSourceConfiguration?.SourceToken;
+            var speedRange = sourceToken == null ? null : GetContinuousFocusSpeed(sourceToken, context);
             if (!ReferenceEquals(speedRange, null) && Math.Abs(speedRange.Min - speedRange.Max) > 1e-6)
                 capability |= PtzCapabilityFlag.ContinuousFocus;
 
             var ptzNode = ptzClient.GetNode(ptzConfiguration.NodeToken, context);
 
-            if (ptzNode?.MaximumNumberOfPresets != 0)
+            if (ptzNode != null && ptzNode.MaximumNumberOfPresets != 0)
                 capability |= PtzCapabilityFlag.Continuous | PtzCapabilityFlag.Presets |
                               PtzCapabilityFlag.PresetMenu;
             if (ptzNode?.HomeSupported == true)
@@ -528,7 +530,7 @@ namespace VMSManagedDevices.Onvif.Clients
                 var updated = false;
                 var targetRelayOutput =
                     relayOutputs.FirstOrDefault(x => x.token == ((DigitalOutput) trigger).Token);
-                if (targetRelayOutput == null) continue;
+                if (targetRelayOutput?.Properties == null) continue;
 
                 // A trigger mode other than the three listed keeps the relay's current mode.
                 var lastMode = targetRelayOutput.Properties.Mode;

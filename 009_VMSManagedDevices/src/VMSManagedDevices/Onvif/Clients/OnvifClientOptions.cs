@@ -24,7 +24,7 @@ namespace VMSManagedDevices.Onvif.Clients
         {
             OnvifClientOptions options = new OnvifClientOptions
             {
-                AuthentificationOptions = deviceOnvifConfiguration?.UseLegacyAuthentication == false ? AuthentificationOptions.Digest : AuthentificationOptions.Wss,
+                AuthentificationOptions = deviceOnvifConfiguration?.UseLegacyAuthentication == true ? AuthentificationOptions.Wss : AuthentificationOptions.Digest,
                 DisableCache = deviceOnvifConfiguration?.DisableCache == true,
                 PreferVersion1Services = deviceOnvifConfiguration?.PreferVersion1Services == true
             };
