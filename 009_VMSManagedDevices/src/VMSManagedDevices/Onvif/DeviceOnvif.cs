@@ -187,9 +187,9 @@ namespace VMSManagedDevices.Onvif
 				deviceEventMonitor?.Stop();
 				device?.Dispose();
 				_cts.Cancel();
+				_configurationThread.Join();
 				_cts.Dispose();
 				_event.Dispose();
-				_configurationThread.Join();
 				OnvifLogger.RemoveLog(_deviceId, new TimeSpan(0, 1, 0));
 			}
 		}
